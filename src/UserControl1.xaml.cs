@@ -136,7 +136,14 @@ namespace WPF_Forschung_PDF_ComponentOne
             }
 
             //Default behaviour
-            pdfViewer.GoToBookmark(new string[] { searchText });
+            TaldezaPdfBookmark foundBookmark = ContainsCheckbox.IsChecked == true
+                ? getBookmarkByText_Contains(bookmarks, null, searchText, new List<string>())
+                : getBookmarkByText(bookmarks, null, searchText, new List<string>());
+
+            if (foundBookmark != null)
+            {
+                pdfViewer.GoToBookmark(foundBookmark.GetMultiLevelTitle());
+            }
 
 
         }
@@ -309,9 +316,7 @@ namespace WPF_Forschung_PDF_ComponentOne
                     }
                 }
 
-                // Remove drops the first equal title, so with repeated titles in one path the
-                // wrong entry can be removed.
-                currentBookmarksTree.Remove(bookmark.Title);
+                currentBookmarksTree.RemoveAt(currentBookmarksTree.Count - 1);
             }
 
             return null;
@@ -353,7 +358,7 @@ namespace WPF_Forschung_PDF_ComponentOne
                     }
                 }
 
-                currentBookmarksTree.Remove(bookmark.Title);
+                currentBookmarksTree.RemoveAt(currentBookmarksTree.Count - 1);
             }
 
             return null;
