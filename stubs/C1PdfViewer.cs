@@ -81,7 +81,7 @@ namespace C1.WPF.PdfViewer
         public event EventHandler<RequestNavigateEventArgs> RequestNavigate;
         public event EventHandler<AttachmentClickEventArgs> AttachmentClick;
 
-        public int PageCount { get; private set; }
+        public int PageCount => _texts.Length;
         public IList<Bookmark> Bookmarks { get; private set; } = new List<Bookmark>();
         public string FindText { get; set; }
         public Brush SelectionBackground { get; set; }
@@ -122,7 +122,6 @@ namespace C1.WPF.PdfViewer
             }
 
             _path = path;
-            PageCount = _texts.Length;
             _found = -1;
             LayoutPages();
             CommandManager.InvalidateRequerySuggested();
