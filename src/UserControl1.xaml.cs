@@ -421,8 +421,8 @@ namespace WPF_Forschung_PDF_ComponentOne
         }
 
         /// <summary>
-        /// sender picks the direction; any other sender, such as the text box on Return, sets the
-        /// find text without searching.
+        /// sender picks the direction: Previous searches backward; Next, and the text box on Return,
+        /// search forward.
         /// </summary>
         private void SearchPdf(object sender)
         {
@@ -440,7 +440,7 @@ namespace WPF_Forschung_PDF_ComponentOne
 
             pdfViewer.FindText = SearchTextBox.Text;
 
-            if (sender == SearchNext)
+            if (sender == SearchNext || sender == SearchTextBox)
             {
                 pdfViewer.FindNext();
             }
