@@ -122,8 +122,7 @@ namespace WPF_Forschung_PDF_ComponentOne
             //TALDEZA Link detected
             if (searchText.StartsWith(HEADING_KEY))
             {
-                    string repl = taldezaKeyToWhitespaceSequence(searchText);
-                    searchText = repl;
+                    searchText = taldezaKeyToWhitespaceSequence(searchText);
 
                     TaldezaPdfBookmark foundBookmark_rest = getBookmarkByTextSimplified(bookmarks, null, searchText);
 
@@ -370,15 +369,11 @@ namespace WPF_Forschung_PDF_ComponentOne
         /// </summary>
         private TaldezaPdfBookmark getBookmarkByIndex(int index)
         {
-            IEnumerable<C1.WPF.PdfViewer.Bookmark> bookmarks = pdfViewer.Bookmarks;
-
             List<TaldezaPdfBookmark> bookmarkList = new List<TaldezaPdfBookmark>() { };
 
-            foreach (C1.WPF.PdfViewer.Bookmark bookmark in bookmarks)
+            foreach (C1.WPF.PdfViewer.Bookmark bookmark in pdfViewer.Bookmarks)
             {
-                TaldezaPdfBookmark tmp = new TaldezaPdfBookmark(bookmark);
-
-                addBookmarksToCollection(tmp, null, bookmarkList);
+                addBookmarksToCollection(new TaldezaPdfBookmark(bookmark), null, bookmarkList);
             }
 
             if (index >= 0 && index < bookmarkList.Count) return bookmarkList[index];
@@ -401,9 +396,7 @@ namespace WPF_Forschung_PDF_ComponentOne
 
             foreach (C1.WPF.PdfViewer.Bookmark child in bookmark.Children)
             {
-                TaldezaPdfBookmark tmp = new TaldezaPdfBookmark(child);
-
-                addBookmarksToCollection(tmp, bookmark, collection);
+                addBookmarksToCollection(new TaldezaPdfBookmark(child), bookmark, collection);
             }
         }
 
@@ -434,9 +427,7 @@ namespace WPF_Forschung_PDF_ComponentOne
             }
 
             // Half-opaque green lets the matched text stay readable under the highlight.
-            Brush b = new SolidColorBrush(Color.FromRgb(0, 255, 0)) { Opacity = 0.5 };
-
-            pdfViewer.SelectionBackground = b;
+            pdfViewer.SelectionBackground = new SolidColorBrush(Color.FromRgb(0, 255, 0)) { Opacity = 0.5 };
 
             pdfViewer.FindText = SearchTextBox.Text;
 
