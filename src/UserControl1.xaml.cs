@@ -525,13 +525,10 @@ namespace WPF_Forschung_PDF_ComponentOne
 
                 if (container != null)
                 {
-                    C1ListViewerItem pageitem = (C1ListViewerItem)container;
-                    DependencyObject child = VisualTreeHelper.GetChild(pageitem, 0);
-                    if (child is Border)
+                    DependencyObject child = VisualTreeHelper.GetChild(container, 0);
+                    if (child is Border border)
                     {
-                        Border p = (Border)child;
-                        RotateTransform rotateTransform = new RotateTransform(_angle, p.ActualWidth / 2, p.ActualHeight / 2);//angle int
-                        p.RenderTransform = rotateTransform;
+                        border.RenderTransform = new RotateTransform(_angle, border.ActualWidth / 2, border.ActualHeight / 2);//angle int
                     }
                 }
             }
