@@ -31,7 +31,7 @@ namespace WPF_Forschung_PDF_ComponentOne
         {
             List<string> titleList = new List<string>();
 
-            List<TaldezaPdfBookmark> parentList = new List<TaldezaPdfBookmark>() { };
+            List<TaldezaPdfBookmark> parentList = new List<TaldezaPdfBookmark>();
 
             TaldezaPdfBookmark parent = Parent;
 

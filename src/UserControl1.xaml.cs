@@ -369,7 +369,7 @@ namespace WPF_Forschung_PDF_ComponentOne
         /// </summary>
         private TaldezaPdfBookmark getBookmarkByIndex(int index)
         {
-            List<TaldezaPdfBookmark> bookmarkList = new List<TaldezaPdfBookmark>() { };
+            List<TaldezaPdfBookmark> bookmarkList = new List<TaldezaPdfBookmark>();
 
             foreach (C1.WPF.PdfViewer.Bookmark bookmark in pdfViewer.Bookmarks)
             {
